@@ -1,0 +1,40 @@
+namespace PelnoFen.Core;
+
+/// <summary>
+/// Neutro is the first member, so it is the default value of Animo.
+/// </summary>
+public enum Animo { Neutro, Feliz, Pensativo, Triste, Enfadado, Sorprendido }
+
+/// <summary>
+/// Ninguna is the first member, so default(Accion) and the Respuesta default both mean no action.
+/// </summary>
+public enum Accion { Ninguna, Consejo, Mision, Preferencias, Historial, Ranking, Accesorios, Previa, Recordatorio }
+
+/// <summary>
+/// Lo que dice la mascota: texto + un estado de ánimo
+/// + una acción opcional + cuántos segundos se muestra.
+/// </summary>
+public sealed record Respuesta(
+	string Texto,
+	Animo Animo,
+	Accion Accion = Accion.Ninguna,
+	int Segundos = 5
+)
+{
+	/// <summary>Versión corta para el globito; si es null, se usa el texto.</summary>
+	public string? Breve { get; init; }
+
+	/// <summary>Las opciones sugeridas al usuario, por ejemplo para pintarlas como botones.</summary>
+	public IReadOnlyList<string> Sugerencias { get; init; } = Array.Empty<string>();
+
+	/// <summary>El mensaje no encajó en nada.</summary>
+	public bool NoEntendio { get; init; }
+
+	/// <summary>Las respuestas que siguen a esta.</summary>
+	public IReadOnlyList<Respuesta> Luego { get; init; } = Array.Empty<Respuesta>();
+
+	public bool Silencioso { get; init; }
+
+	/// <summary>Espera una respuesta del usuario a esta.</summary>
+	public bool PideRespuesta { get; init; }
+}
