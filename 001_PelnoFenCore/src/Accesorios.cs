@@ -138,6 +138,32 @@ public static partial class Armario
 	}
 
 	/// <summary>
+	/// El pack de un código hecho con <see cref="Firmar"/>, solo si su firma es de la clave
+	/// privada que va con <paramref name="clavePublica"/>; con cualquier otra cosa, null.
+	/// </summary>
+	public static string? LeerCodigo(string codigo, string clavePublica)
+	{
+		var texto = (codigo ?? "").Trim();
+		if (!texto.StartsWith("PANA-", StringComparison.Ordinal)) return null;
+		var partes = texto[5..].Split('.');
+		if (partes.Length != 2) return null;
+		try
+		{
+			var datos = Base64Url(partes[0]);
+			using var clave = ECDsa.Create();
+			clave.ImportSubjectPublicKeyInfo(Convert.FromBase64String(clavePublica), out _);
+			if (!clave.VerifyData(datos, Base64Url(partes[1]), HashAlgorithmName.SHA256)) return null;
+			using var json = JsonDocument.Parse(datos);
+			return json.RootElement.TryGetProperty("p", out var p) && p.ValueKind == JsonValueKind.String
+				&& p.GetString() is { Length: > 0 } pack ? pack : null;
+		}
+		catch (Exception e) when (e is FormatException or CryptographicException or JsonException)
+		{
+			return null;
+		}
+	}
+
+	/// <summary>
 	/// URL-safe Base64 with no '=' padding: '+' becomes '-' and '/' becomes '_'.
 	/// </summary>
 	private static string Base64Url(byte[] datos) =>

@@ -189,7 +189,7 @@ public sealed partial class Cerebro
             // The text is empty here because the action itself carries the meaning. The caller
             // performs the startup change.
             return new Respuesta("", sale ? Animo.Reposo : Animo.Alegria,
-                sale ? Accion.QuitarArranque : Accion.PonerArranque);
+                sale ? Accion.NoAbrirConWindows : Accion.AbrirConWindows);
         }
         return null;
     }
@@ -302,8 +302,8 @@ public sealed partial class Cerebro
             // "ya no…" stops the whole method; it does not try the other phrases.
             if (Comandos.Normalizar(resto).StartsWith("no ")) return null;
 
-            // Matching here uses parcialOk false, whereas Borrar passes true.
-            var (tarea, habito) = _a.Encontrar(resto, parcialOk: false);
+            // Matching here uses incluirHechas false, whereas Borrar passes true.
+            var (tarea, habito) = _a.Encontrar(resto, incluirHechas: false);
             if (tarea is not null) return _a.CompletarTarea(tarea.Id);
             if (habito is not null) return _a.MarcarHabito(habito.Id);
             // If nothing matches, the method returns immediately instead of trying shorter
@@ -398,7 +398,7 @@ public sealed partial class Cerebro
         if (buscado.Length == 0)
             return new Respuesta("¿Qué borro? Ej: borrar leer", Animo.Escucha, Accion.Ninguna, 6);
 
-        var (tarea, habito) = _a.Encontrar(buscado, parcialOk: true);
+        var (tarea, habito) = _a.Encontrar(buscado, incluirHechas: true);
         if (tarea is not null)
         {
             return Proponer(new Respuesta($"¿Borro la tarea «{tarea.Texto}»?", Animo.Escucha, Accion.Ninguna, 8), () =>
@@ -486,10 +486,10 @@ public sealed partial class Cerebro
         // after them.
         for (var i = 1; i <= 4; i++)
         {
-            pasos.Add(new Respuesta("Inhala…", Animo.Sorpresa) { Dur = 4 });
-            pasos.Add(new Respuesta(i < 4 ? "Exhala despacio…" : "Exhala… y suelta los hombros", Animo.Sueno) { Dur = 6 });
+            pasos.Add(new Respuesta("Inhala…", Animo.Sorpresa) { TiempoAviso = 4 });
+            pasos.Add(new Respuesta(i < 4 ? "Exhala despacio…" : "Exhala… y suelta los hombros", Animo.Sueno) { TiempoAviso = 6 });
         }
-        pasos.Add(new Respuesta("Listo. ¿Mejor?", Animo.Alegria) { Dur = 4 });
+        pasos.Add(new Respuesta("Listo. ¿Mejor?", Animo.Alegria) { TiempoAviso = 4 });
         return new Respuesta("Respiramos juntos 40 segundos: toma aire 4 segundos por la nariz y suéltalo en 6, cuatro veces. " +
                              "Mira la isla de arriba: mis ojos te marcan el ritmo.", Animo.Escucha, Accion.Ninguna, 3)
         { Breve = "Sigue mis ojos…", Luego = pasos };
@@ -721,6 +721,21 @@ public sealed partial class Cerebro
             return Proponer(r with { Texto = r.Texto + "\n\n" + prop }, () => _a.Ejecutar(Comandos.Interpretar(orden)), sug);
 
         return r with { Sugerencias = [.. sug, "¿Cómo voy?"] };
+    }
+
+    /// <summary>
+    /// Si ya tiene lo que crearía la orden del tema: el hábito, el aviso pendiente o el foco en marcha.
+    /// </summary>
+    private bool YaTiene(string orden)
+    {
+        var c = Comandos.Interpretar(orden);
+        return c.Tipo switch
+        {
+            Tipo.Habito => D.Habitos.Any(h => Comandos.Normalizar(h.Texto) == Comandos.Normalizar(c.Texto)),
+            Tipo.Recordar => D.Recordatorios.Any(r => Comandos.Normalizar(r.Texto) == Comandos.Normalizar(c.Texto)),
+            Tipo.Concentracion => _a.FinConcentracion is not null,
+            _ => false,
+        };
     }
 
     // ------------------------------------------------ consejo local

@@ -45,7 +45,7 @@ public static partial class Comandos
         if (Rellenos.Contains(Normalizar(verbo)) && resto.Length > 0)
             (verbo, resto) = Separar(resto);
 
-        // Accents and case are ignored here. With no text, Enfocar gets the 25-minute default, but
+        // Accents and case are ignored here. With no text, Concentracion gets the 25-minute default, but
         // text that is not a valid duration leaves Duracion null.
         return Normalizar(verbo) switch
         {
@@ -56,9 +56,9 @@ public static partial class Comandos
             "recordar" or "recuerda" or "recuerdame" or "recordatorio"
                                       => InterpretarRecordar(resto),
             "timer" or "alarma" or "cronometro" or "temporizador"
-                                      => new Comando(Tipo.Timer, "",       TryDuracion(resto, out var d) ? d : null),
+                                      => new Comando(Tipo.Temporizador, "",       TryDuracion(resto, out var d) ? d : null),
             "enfoque" or "pomodoro" or "concentracion" or "foco"
-                                      => new Comando(Tipo.Enfocar, "",     resto.Length > 0 ? TryDuracion(resto, out var d) ? d : null : ConcentracionPorDefecto),
+                                      => new Comando(Tipo.Concentracion, "",     resto.Length > 0 ? TryDuracion(resto, out var d) ? d : null : ConcentracionPorDefecto),
             "borra" or "quita" or "borrar" or "quitar" or "elimina" or "eliminar"
                                       => new Comando(Tipo.Borrar, resto),
             "basta" or "parar" or "detener" or "cancelar"

@@ -288,7 +288,7 @@ public static class Entrenador
             ahora.Hour >= 22 || ahora.Hour < 5 ? "¿No deberías dormir?"
                 : ahora.Hour < 20 ? "¿Cómo va el día?" : "¿Cómo fue el día?",
         ];
-        var anim = azar.Next(3) == 0 ? Animo.Alegria : Animo.Enfado;
+        var anim = azar.Next(3) == 0 ? Animo.Alegria : Animo.Enojo;
         return new(normales[azar.Next(normales.Length)], anim, Accion.Ninguna, 3);
     }
 

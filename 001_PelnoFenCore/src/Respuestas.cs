@@ -1,24 +1,14 @@
 namespace PelnoFen.Core;
 
 /// <summary>
-/// Neutro is the first member, so it is the default value of Animo.
-/// </summary>
-public enum Animo { Neutro, Feliz, Pensativo, Triste, Enfadado, Sorprendido }
-
-/// <summary>
-/// Ninguna is the first member, so default(Accion) and the Respuesta default both mean no action.
-/// </summary>
-public enum Accion { Ninguna, Consejo, Mision, Preferencias, Historial, Ranking, Accesorios, Previa, Recordatorio }
-
-/// <summary>
 /// Lo que dice la mascota: texto + un estado de ánimo
 /// + una acción opcional + cuántos segundos se muestra.
 /// </summary>
 public sealed record Respuesta(
 	string Texto,
-	Animo Animo,
+	Animo Animo = Animo.Reposo,
 	Accion Accion = Accion.Ninguna,
-	int Segundos = 5
+	int TiempoAviso = 5
 )
 {
 	/// <summary>Versión corta para el globito; si es null, se usa el texto.</summary>

@@ -1,0 +1,39 @@
+using PelnoFen.Core;
+
+namespace PelnoFen.Tests;
+
+public class TareasYHabitosTests
+{
+    [Fact]
+    public void Tareas_y_habitos_se_crean_se_marcan_y_se_listan()
+    {
+        var b = new Banco();
+        b.Di("tarea comprar pan");
+        Assert.Equal(Animo.Alegria, b.Di("hábito leer").Animo);
+        Assert.Equal(Animo.Sorpresa, b.Di("hábito Leer").Animo);
+        Assert.Single(b.Datos.Habitos);
+
+        Assert.Contains("1 pendiente: comprar pan", b.Di("lista").Texto);
+        b.Di("hecho comprar pan");
+        Assert.True(b.Datos.Tareas[0].Hecha);
+
+        b.Di("ya leí");
+        Assert.True(b.Datos.Habitos[0].HechoHoy(b.Hoy));
+        Assert.Equal("Todo al día", b.Di("lista").Texto);
+    }
+
+    [Fact]
+    public void Borrar_pregunta_y_solo_el_si_borra()
+    {
+        var b = new Banco();
+        b.Di("hábito leer");
+        var pregunta = b.Di("borrar leer");
+        Assert.Equal(["Sí", "No"], pregunta.Sugerencias);
+        b.Di("no");
+        Assert.Single(b.Datos.Habitos);
+
+        b.Di("borrar leer");
+        Assert.Equal("Hábito borrado", b.Di("sí").Texto);
+        Assert.Empty(b.Datos.Habitos);
+    }
+}
