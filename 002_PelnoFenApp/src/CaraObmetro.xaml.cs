@@ -24,14 +24,14 @@ public partial class CaraObmetro : UserControl
     private static readonly Dictionary<Animo, Pose> Poses = new()
     {
         // ancho, alto, ángulos, tapa, base, acento
-        [Animo.Normal]      = new(1.00, 1.00,   0,   0, -20, -10, C(163, 230,  53)),
-        [Animo.Feliz]       = new(1.10, 1.10,   0,   0, -20, -10, C( 94, 200, 255)),
-        [Animo.Celebrando]  = new(1.05, 1.05,   0,   0, -20,  36, C( 74, 222, 128)),
-        [Animo.Sorprendido] = new(0.85, 1.25,   0,   0, -20, -10, C(255, 255, 255)),
-        [Animo.Serio]       = new(1.00, 0.90,  22, -22,  28, -10, C(255,  90,  90)),
-        [Animo.Pensando]    = new(1.00, 1.00, -20,  20,  24, -10, C(106, 155, 255)),
-        [Animo.Durmiendo]   = new(1.10, 0.12,   0,   0, -20, -10, C(107, 114, 128)),
-        [Animo.Sacerdote]   = new(1.00, 0.85,   0,   0,  18,  12, C(201, 168, 255)),
+        [Animo.Reposo]        = new(1.00, 1.00,   0,   0, -20, -10, C(163, 230,  53)),
+        [Animo.Escucha]       = new(1.10, 1.10,   0,   0, -20, -10, C( 94, 200, 255)),
+        [Animo.Alegria]       = new(1.05, 1.05,   0,   0, -20,  36, C( 74, 222, 128)),
+        [Animo.Sorpresa]      = new(0.85, 1.25,   0,   0, -20, -10, C(255, 255, 255)),
+        [Animo.Enojo]         = new(1.00, 0.90,  22, -22,  28, -10, C(255,  90,  90)),
+        [Animo.Tristeza]      = new(1.00, 1.00, -20,  20,  24, -10, C(106, 155, 255)),
+        [Animo.Sueno]         = new(1.10, 0.12,   0,   0, -20, -10, C(107, 114, 128)),
+        [Animo.Concentracion] = new(1.00, 0.85,   0,   0,  18,  12, C(201, 168, 255)),
     };
 
     private readonly Ojo _izq, _der;
@@ -51,7 +51,7 @@ public partial class CaraObmetro : UserControl
         Ojos.Children.Add(_izq.Raiz);
         Ojos.Children.Add(_der.Raiz);
 
-        Poner(Animo.Normal, 0);
+        Poner(Animo.Reposo, 0);
     }
 
     public void PonerAccesorio(string? id) => Adornos.Dibujar(Adorno, id);
@@ -66,11 +66,11 @@ public partial class CaraObmetro : UserControl
             Animar(ojo.Escala, ScaleTransform.ScaleXProperty, p.Ancho, ms);
             Animar(ojo.Escala, ScaleTransform.ScaleYProperty, p.Alto, ms);
             Animar(ojo.AnguloTapa, RotateTransform.AngleProperty, ang, ms);
-            // In WPF, Y grows downward, so a larger Tapa lowers the lid. For example, Normal's -20
-            // gives -100, and Serio's 28 gives -52.
+            // In WPF, Y grows downward, so a larger Tapa lowers the lid. For example, Reposo's -20
+            // gives -100, and Enojo's 28 gives -52.
             Animar(ojo.PosTapa, TranslateTransform.YProperty, p.Tapa - 80, ms);
-            // A larger Base raises the lower edge. For example, Normal's -10 gives 90, and
-            // Celebrando's 36 gives 44.
+            // A larger Base raises the lower edge. For example, Reposo's -10 gives 90, and
+            // Alegria's 36 gives 44.
             Animar(ojo.PosBase, TranslateTransform.YProperty, 80 - p.Base, ms);
         }
         // This fires at once, not when the animation ends. The constructor's call reaches no

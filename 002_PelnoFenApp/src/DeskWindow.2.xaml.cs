@@ -135,12 +135,12 @@ public partial class DeskWindow
         EstadoTexto.Text = _p.Estado;
         // Roughly one tick in four blinks, about every four seconds on the one-second timer.
         if (_azar.Next(4) == 0) CaraDesk.Parpadear();
-        // When the temporary mood expires, the face goes to Pensativa if a focus session is
-        // running, otherwise Normal.
+        // When the temporary mood expires, the face goes to Concentracion if a focus session
+        // is running, otherwise Reposo.
         if (_caraHasta != default && DateTime.Now >= _caraHasta)
         {
             _caraHasta = default;
-            CaraDesk.Poner(_p.Asistente.FinConcentracion is null ? Animo.Normal : Animo.Pensativa, 220);
+            CaraDesk.Poner(_p.Asistente.FinConcentracion is null ? Animo.Reposo : Animo.Concentracion, 220);
         }
 
         if (_p.Asistente.RestanteConcentracion is { } resta)
@@ -311,7 +311,7 @@ public partial class DeskWindow
     {
         // Clearing the field doesn't make the pet look attentive.
         if (((TextBox)sender).Text.Length == 0) return;
-        CaraDesk.Poner(Animo.Atenta, 220);
+        CaraDesk.Poner(Animo.Escucha, 220);
         // The mood lasts 3 seconds, then RefrescarVivo restores the resting face.
         _caraHasta = DateTime.Now.AddSeconds(3);
         _p.Atender();
@@ -450,6 +450,10 @@ public partial class DeskWindow
         RefrescarVivo();
     }
 
+    /// <summary>«Iniciar» arranca un foco de los minutos elegidos y «Detener» para el que corre, por la mascota.</summary>
+    private async void Foco_Click(object sender, RoutedEventArgs e) =>
+        Aplicar(await _p.Procesar(_p.Asistente.FinConcentracion is null ? $"concentración {_minutosFoco}" : "detener"));
+
     private async Task ActualizarPc()
     {
         try
@@ -559,7 +563,7 @@ public partial class DeskWindow
         _p.Datos.NombreMascota = nombre;
         _p.Guardar();
         Refrescar();
-        _p.Decir(new Respuesta("¡Ahora soy " + nombre + "!", Animo.Feliz, Accion.Ninguna, 5));
+        _p.Decir(new Respuesta("¡Ahora soy " + nombre + "!", Animo.Alegria, Accion.Ninguna, 5));
     }
 
     private void Siempre_Click(object sender, RoutedEventArgs e)

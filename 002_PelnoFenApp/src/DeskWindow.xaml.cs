@@ -111,7 +111,7 @@ public partial class DeskWindow
             var nombres = Armario.Todos.Where(a => a.Pack == pack).Select(a => a.Nombre);
             ResultadoCodigo.Text = $"¡Listo! Pack «{Packs.Nombre(pack)}»: {string.Join(", ", nombres)}.";
             _p.Decir(new Respuesta("¡Gracias! Ya tengo el pack " + Packs.Nombre(pack) + ". Elige qué me pongo.",
-                Animo.Feliz, Accion.Ninguna, 5));
+                Animo.Alegria, Accion.Ninguna, 5));
         }
         else
         {
@@ -130,7 +130,7 @@ public partial class DeskWindow
         _p.Guardar();
         _p.Decir(new Respuesta(
             "¡Desbloqueaste " + string.Join(" y ", nuevos.Select(a => a.Nombre.ToLowerInvariant())) + "! Póntelo en Ajustes → Armario.",
-            Animo.Feliz, Accion.Ninguna, 8) { Breve = "¡Accesorio nuevo!" });
+            Animo.Alegria, Accion.Ninguna, 8) { Breve = "¡Accesorio nuevo!" });
     }
 
     // ---------- Cuenta de Obmetro ----------
@@ -167,8 +167,8 @@ public partial class DeskWindow
         Activate();
         // A null error means success. Otherwise the error text itself is spoken with a sad face.
         _p.Decir(error is null
-            ? new Respuesta("¡Conectada! Ahora puedo responderte de cualquier tema con Obmetro IA.", Animo.Feliz, Accion.Ninguna, 5)
-            : new Respuesta(error, Animo.Triste, Accion.Ninguna, 8));
+            ? new Respuesta("¡Conectada! Ahora puedo responderte de cualquier tema con Obmetro IA.", Animo.Alegria, Accion.Ninguna, 5)
+            : new Respuesta(error, Animo.Tristeza, Accion.Ninguna, 8));
     }
 
     /// <summary>
@@ -195,7 +195,7 @@ public partial class DeskWindow
         // removes it again.
         _historiaIa.Add(new MensajeIa(true, texto));
         var burbuja = AgregarBurbujaViva("Pensando…");
-        CaraDesk.Poner(Animo.Pensativa, 220);
+        CaraDesk.Poner(Animo.Concentracion, 220);
         try
         {
             var respuesta = await Cuenta.PreguntarAsync(_p.Datos, _historiaIa,
@@ -204,9 +204,9 @@ public partial class DeskWindow
             _historiaIa.Add(new MensajeIa(false, respuesta));
             // Keeps the last 40 messages. With 42 entries, the first 2 are dropped.
             if (_historiaIa.Count > 40) _historiaIa.RemoveRange(0, _historiaIa.Count - 40);
-            Reaccionar(new Respuesta(respuesta, Animo.Feliz, Accion.Ninguna, 5));
+            Reaccionar(new Respuesta(respuesta, Animo.Alegria, Accion.Ninguna, 5));
             // Lo que se dijo con IA tiene que oírse fuera de la ventana: si no, se perdía.
-            _p.Decir(new Respuesta(respuesta, Animo.Feliz, Accion.Ninguna, 5)
+            _p.Decir(new Respuesta(respuesta, Animo.Alegria, Accion.Ninguna, 5)
                 { Breve = respuesta.Length > 60 ? "Te respondí en el chat" : null });
         }
         catch (Exception ex) when (ex is InvalidOperationException)
@@ -215,7 +215,7 @@ public partial class DeskWindow
             // last entry is the question.
             _historiaIa.RemoveAt(_historiaIa.Count - 1);
             burbuja.Text = ex.Message;
-            Reaccionar(new Respuesta(ex.Message, Animo.Triste, Accion.Ninguna, 5));
+            Reaccionar(new Respuesta(ex.Message, Animo.Tristeza, Accion.Ninguna, 5));
         }
         finally { _pensando = false; }
         return true;
