@@ -57,8 +57,8 @@ public static class Lengua
         Palabras(texto).Where(p => !Relleno.Contains(p)).Select(Clave).Where(c => c.Length > 0).Distinct().ToList();
 
     /// <summary>
-    /// 1 si es la misma clave; menos de 1 si se parecen (una letra cambiada, o una empieza por la
-    /// otra); 0 si no. Las claves cortas solo valen iguales.
+    /// 1 si es la misma clave; menos de 1 si se parecen (una empieza por la otra, o una errata:
+    /// una letra en las de 7 o más, dos en las de 10 o más); 0 si no. Las claves cortas solo valen iguales.
     /// </summary>
     public static double Parecido(string a, string b)
     {
@@ -69,7 +69,7 @@ public static class Lengua
         if (a.StartsWith(b, StringComparison.Ordinal) || b.StartsWith(a, StringComparison.Ordinal))
             return (double)corta / larga;
         var distancia = Distancia(a, b);
-        return distancia <= (larga >= 8 ? 2 : 1) ? 1 - (double)distancia / larga : 0;
+        return distancia <= (larga >= 10 ? 2 : larga >= 7 ? 1 : 0) ? 1 - (double)distancia / larga : 0;
     }
 
     /// <summary>Cuánto encaja lo buscado: la suma, por cada clave buscada, de su mejor parecido.</summary>
