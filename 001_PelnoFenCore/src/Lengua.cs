@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace PelnoFen.Core;
 
 /// <summary>
@@ -5,7 +7,7 @@ namespace PelnoFen.Core;
 /// (que «hábitos» y «hábito», o «leí» y «leer», sean la misma) y medir cuánto se parecen dos
 /// claves, para perdonar los errores de tecleo («consentracion»).
 /// </summary>
-public static class Lengua
+public static partial class Lengua
 {
     /// <summary>Palabras de relleno: no dicen de qué se habla.</summary>
     private static readonly HashSet<string> Relleno =
@@ -22,9 +24,9 @@ public static class Lengua
     /// <summary>Terminaciones que se quitan, de la más larga a la más corta.</summary>
     private static readonly string[] Finales =
     [
-        "aciones", "amientos", "amiento", "imiento", "mente", "acion", "iendo", "ando", "aron", "ieron",
-        "ados", "adas", "idos", "idas", "ado", "ada", "ido", "ida", "ar", "er", "ir", "es", "os", "as",
-        "s", "a", "e", "i", "o",
+        "aciones", "amientos", "amiento", "imiento", "mente", "acion", "iendo", "ieron", "ando", "aron",
+        "ados", "adas", "idos", "idas", "arme", "erme", "irme", "arse", "erse", "irse",
+        "ado", "ada", "ido", "ida", "ar", "er", "ir", "es", "os", "as", "s", "a", "e", "i", "o",
     ];
 
     /// <summary>En minúsculas, sin tildes y sin signos: solo las palabras.</summary>
@@ -45,11 +47,13 @@ public static class Lengua
     public static string Clave(string palabra)
     {
         var p = string.Concat(Palabras(palabra));
-        // The stem keeps at least two letters, so "leí" and "leer" both give "le".
-        foreach (var f in Finales)
-            if (p.Length - f.Length >= 2 && p.EndsWith(f, StringComparison.Ordinal))
-                return p[..^f.Length];
-        return p;
+        // The stem keeps at least two letters, so "leí" and "leer" both give "le"; "-ación" needs
+        // six, so "habitación" doesn't become "hábito".
+        var f = Finales.FirstOrDefault(f => p.EndsWith(f, StringComparison.Ordinal)
+                                            && p.Length - f.Length >= (f.StartsWith("acion", StringComparison.Ordinal) ? 6 : 2));
+        if (f is not null) p = p[..^f.Length];
+        // Stem-changing verbs share the key: "duermo" and "dormir", "empiezo" and "empezar".
+        return Diptongo().Replace(p, m => m.Value == "ie" ? "e" : "o");
     }
 
     /// <summary>Las claves de las palabras que significan algo, sin repetir y en orden.</summary>
@@ -57,8 +61,8 @@ public static class Lengua
         Palabras(texto).Where(p => !Relleno.Contains(p)).Select(Clave).Where(c => c.Length > 0).Distinct().ToList();
 
     /// <summary>
-    /// 1 si es la misma clave; menos de 1 si se parecen (una empieza por la otra, o una errata:
-    /// una letra en las de 7 o más, dos en las de 10 o más); 0 si no. Las claves cortas solo valen iguales.
+    /// 1 si es la misma clave; menos de 1 si se parecen (una empieza por la otra y la cubre casi entera, o una errata:
+    /// una letra en las de 8 o más, dos en las de 10 o más); 0 si no. Las claves cortas solo valen iguales.
     /// </summary>
     public static double Parecido(string a, string b)
     {
@@ -66,10 +70,11 @@ public static class Lengua
         var corta = Math.Min(a.Length, b.Length);
         var larga = Math.Max(a.Length, b.Length);
         if (corta < 5) return 0;
-        if (a.StartsWith(b, StringComparison.Ordinal) || b.StartsWith(a, StringComparison.Ordinal))
+        // A prefix counts when it covers most of the other key: "trist" fits "tristez", not "habitacion".
+        if ((a.StartsWith(b, StringComparison.Ordinal) || b.StartsWith(a, StringComparison.Ordinal)) && corta >= 0.7 * larga)
             return (double)corta / larga;
         var distancia = Distancia(a, b);
-        return distancia <= (larga >= 10 ? 2 : larga >= 7 ? 1 : 0) ? 1 - (double)distancia / larga : 0;
+        return distancia <= (larga >= 10 ? 2 : larga >= 8 ? 1 : 0) ? 1 - (double)distancia / larga : 0;
     }
 
     /// <summary>Cuánto encaja lo buscado: la suma, por cada clave buscada, de su mejor parecido.</summary>
@@ -90,4 +95,8 @@ public static class Lengua
         }
         return previa[b.Length];
     }
+
+    /// <summary>«ie» y «ue» de raíz (no el «que» ni el «gue»).</summary>
+    [GeneratedRegex("ie|(?<![qg])ue")]
+    private static partial Regex Diptongo();
 }

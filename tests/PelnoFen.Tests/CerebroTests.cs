@@ -45,6 +45,15 @@ public class CerebroTests
     }
 
     [Fact]
+    public void Las_sugerencias_que_ofrece_llevan_a_su_tema()
+    {
+        var b = new Banco();
+        foreach (var (sugerencia, tema) in new[] { ("¿Cómo duermo mejor?", "Dormir mejor"), ("¿Cómo retomo un hábito?", "Si fallas un día"),
+                                                   ("¿Cuánto tarda un hábito?", "Cuánto tarda un hábito"), ("¿Qué hábito me recomiendas?", "Elige un hábito pequeño") })
+            Assert.Equal(tema, b.Di(sugerencia).Breve);
+    }
+
+    [Fact]
     public void Una_errata_encuentra_el_tema_y_su_propuesta_se_acepta_con_si()
     {
         var b = new Banco();

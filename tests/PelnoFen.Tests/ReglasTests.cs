@@ -72,6 +72,8 @@ public class ReglasTests
     {
         Assert.Equal(Lengua.Clave("hábitos"), Lengua.Clave("hábito"));
         Assert.Equal(Lengua.Clave("leí"), Lengua.Clave("leer"));
+        Assert.Equal(Lengua.Clave("duermo"), Lengua.Clave("dormir"));
+        Assert.Equal(0, Lengua.Parecido(Lengua.Clave("habitación"), Lengua.Clave("hábito")));
         Assert.Equal([Lengua.Clave("comprar"), "pan"], Lengua.Claves("¡Tengo que comprar el pan, el PAN!"));
         Assert.InRange(Lengua.Parecido(Lengua.Clave("consentracion"), Lengua.Clave("concentracion")), 0.5, 0.99);
         Assert.Equal(0, Lengua.Parecido("gato", "pato"));

@@ -17,8 +17,10 @@ public class TareasYHabitosTests
         b.Di("hecho comprar pan");
         Assert.True(b.Datos.Tareas[0].Hecha);
 
+        b.Di("hábito ducharme");
         b.Di("ya leí");
-        Assert.True(b.Datos.Habitos[0].HechoHoy(b.Hoy));
+        b.Di("ya me duché");
+        Assert.All(b.Datos.Habitos, h => Assert.True(h.HechoHoy(b.Hoy)));
         Assert.Equal("Todo al día", b.Di("lista").Texto);
     }
 
