@@ -56,9 +56,9 @@ public static partial class Comandos
             "recordar" or "recuerda" or "recuerdame" or "recordatorio"
                                       => InterpretarRecordar(resto),
             "timer" or "alarma" or "cronometro" or "temporizador"
-                                      => new Comando(Tipo.Temporizador, "",       TryDuracion(resto, out var d) ? d : null),
+                                      => new Comando(Tipo.Temporizador, "",  TryDuracion(resto, out var d) ? d : null),
             "enfoque" or "pomodoro" or "concentracion" or "foco"
-                                      => new Comando(Tipo.Concentracion, "",     resto.Length > 0 ? TryDuracion(resto, out var d) ? d : null : ConcentracionPorDefecto),
+                                      => new Comando(Tipo.Concentracion, "", resto.Length > 0 ? TryDuracion(resto, out var d) ? d : null : ConcentracionPorDefecto),
             "borra" or "quita" or "borrar" or "quitar" or "elimina" or "eliminar"
                                       => new Comando(Tipo.Borrar, resto),
             "basta" or "parar" or "detener" or "cancelar"
