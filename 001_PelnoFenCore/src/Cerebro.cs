@@ -200,13 +200,10 @@ public sealed partial class Cerebro
         foreach (var aviso in new[] { "me llamo", "mi nombre es", "llamame", "puedes llamarme", "dime por mi nombre" })
         {
             if (!e.Empieza(aviso, out var resto) || resto.Length == 0 || e.TieneInterrogacion) continue;
-            var nombre = resto.Split(' ')[0].Trim(',', '.', '!');
-            // The user's name allows up to 20 characters, while the pet's name allows only 16.
-            if (nombre.Length is >= 2 and <= 20)
-            {
-                D.Nombre = char.ToUpper(nombre[0], CultureInfo.CurrentCulture) + nombre[1..];
+            // Datos.PonerNombre keeps the rule: the first word, up to 20 characters, while the
+            // pet's name allows only 16.
+            if (D.PonerNombre(resto))
                 return new Respuesta($"¡Mucho gusto, {D.Nombre}! Ya no se me olvida.", Animo.Alegria);
-            }
         }
 
         if (e.Frase("como me llamo", "sabes mi nombre", "cual es mi nombre", "sabes como me llamo", "quien soy"))
