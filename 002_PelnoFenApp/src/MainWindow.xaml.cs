@@ -73,10 +73,7 @@ public partial class MainWindow : Window
         if (_primeraVez) new NombreWindow(Datos) { Owner = this }.ShowDialog();
         var ahora = Asistente.Ahora;
         var hola = Asistente.Bienvenida();
-        var luego = Vida.AlAbrir(Datos, ahora, _azar).ToList();
-        var nuevos = Armario.Revisar(Datos, DateOnly.FromDateTime(ahora));
-        if (nuevos.Count > 0)
-            luego.Add(new Respuesta("¡Desbloqueaste " + string.Join(" y ", nuevos.Select(a => a.Nombre.ToLowerInvariant())) + "! Póntelo en Ajustes → Armario.", Animo.Alegria));
+        var luego = Vida.AlAbrir(Datos, ahora, _azar);
         Guardar();
         Decir(hola with { Luego = [.. hola.Luego, .. luego] });
         _latido.Start();
