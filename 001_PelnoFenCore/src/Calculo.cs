@@ -25,8 +25,10 @@ public static partial class Calculo
         // Runs after the percentage rewrite, which needs the words "por ciento" intact.
         s = VecesRegex().Replace(s, "*"); // «4 x 7»
         // Commas become dots only after the regexes, which accept both. Spaces go last because the
-        // word replacements rely on them, so "48 entre 6" becomes "48/6".
-        s = s.Replace(" por ", "*").Replace(" entre ", "/")
+        // word replacements rely on them, so "48 entre 6" becomes "48/6". "dividido entre" and
+        // "dividido por" go first, or " entre " and " por " would leave "dividido" behind.
+        s = s.Replace(" dividido entre ", "/").Replace(" dividido por ", "/")
+             .Replace(" por ", "*").Replace(" entre ", "/")
              .Replace(" dividido ", "/").Replace(" mas ", "+")
              .Replace(" menos ", "-")
              .Replace(",", ".").Replace(" ", "");

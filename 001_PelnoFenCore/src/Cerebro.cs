@@ -318,7 +318,9 @@ public sealed partial class Cerebro
     {
         // Daily phrasing is excluded even when HabitoNuevo declined it, for example because it was
         // over 60 characters. A daily request is never offered as a task.
-        if (e.EsPregunta || EsDiario(e)) return null;
+        // Only "?" or "¿" makes it a question here: "debo" and "hay" are question words, and
+        // "debo llamar al banco" is still a task.
+        if (e.TieneInterrogacion || EsDiario(e)) return null;
         foreach (var aviso in new[] { "tengo que", "debo", "hay que", "no olvidar", "no debo olvidar", "necesito comprar", "tengo pendiente" })
         {
             // A leftover of fewer than 3 characters is too short to be a task.

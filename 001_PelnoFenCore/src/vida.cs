@@ -529,7 +529,9 @@ public static partial class Vida
             if (SiguientePregunta(d, azar) is not { } p)
                 return new Respuesta("Ya me contaste todo lo que quería saber. ¡Gracias!", Animo.Alegria);
             // Asking on demand skips the random chance and the daily limit and does not add to
-            // PreguntasHoy. It still resets the 45-minute spacing.
+            // PreguntasHoy. It still resets the 45-minute spacing. On a new day it also starts the
+            // count again, as Momento does, so yesterday's count does not block today's questions.
+            if (d.UltimaPregunta != DateOnly.FromDateTime(ahora)) d.PreguntasHoy = 0;
             d.UltimaPregunta = DateOnly.FromDateTime(ahora);
             d.PreguntaPendiente = p.Clave;
             d.PreguntaHecha = ahora;

@@ -63,6 +63,8 @@ public class ReglasTests
         Assert.Equal("30", Cuenta("15% de 200"));
         Assert.Equal("28", Cuenta("4 x 7"));
         Assert.Equal("8", Cuenta("48 entre 6"));
+        Assert.Equal("4", Cuenta("8 dividido entre 2"));
+        Assert.Equal("4", Cuenta("8 dividido por 2"));
         foreach (var no in new[] { "hola", "-5", "2+3)", "5/0", "bien-estar", "(2+3" })
             Assert.Null(Cuenta(no));
     }

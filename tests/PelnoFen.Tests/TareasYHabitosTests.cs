@@ -25,6 +25,16 @@ public class TareasYHabitosTests
     }
 
     [Fact]
+    public void Lo_que_debes_hacer_se_ofrece_como_tarea_pero_no_si_lo_preguntas()
+    {
+        var b = new Banco();
+        Assert.Equal("¿Lo anoto como tarea: «llamar al banco»?", b.Di("debo llamar al banco").Texto);
+        b.Di("sí");
+        Assert.Equal("llamar al banco", b.Datos.Tareas[0].Texto);
+        Assert.DoesNotContain("Sí", b.Di("¿debo dejar el café?").Sugerencias);
+    }
+
+    [Fact]
     public void Borrar_pregunta_y_solo_el_si_borra()
     {
         var b = new Banco();
