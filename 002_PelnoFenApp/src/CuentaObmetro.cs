@@ -113,9 +113,11 @@ internal sealed class CuentaObmetro
             await GuardarAsync(sesion);
             return null;
         }
-        catch (HttpRequestException)
+        catch (HttpRequestException e)
         {
-            return "Sin conexión con Obmetro. Revisa tu internet.";
+            // A server error or a rate limit carries its status; only a lost connection has none.
+            return e.StatusCode is null ? "Sin conexión con Obmetro. Revisa tu internet."
+                                        : "No se pudo entrar con la cuenta. Inténtalo de nuevo.";
         }
     }
 
@@ -148,6 +150,10 @@ internal sealed class CuentaObmetro
         };
         pedido.Headers.Add("apikey", ClavePublica);
         using var r = await Http.SendAsync(pedido, ct);
+        // A server error or a rate limit is no answer to what was sent, so it fails as a lost
+        // connection does; only a refusal gives null.
+        if ((int)r.StatusCode >= 500 || r.StatusCode == HttpStatusCode.TooManyRequests)
+            throw new HttpRequestException(r.ReasonPhrase, null, r.StatusCode);
         return r.IsSuccessStatusCode
             ? SesionObmetro.Leer(await r.Content.ReadAsStringAsync(ct), DateTimeOffset.UtcNow)
             : null;
@@ -242,9 +248,21 @@ internal sealed class CuentaObmetro
             var s = _sesion ?? (_sesion = Cargar());
             if (s is null) return null;
             if (!forzar && !s.HayQueRenovar(DateTimeOffset.UtcNow)) return s;
-            var nueva = await AuthAsync("auth/v1/token?grant_type=refresh_token",
-                new { refresh_token = s.RefreshToken }, ct);
-            // A failed renewal removes the stored session, so the next call asks to connect again.
+            SesionObmetro? nueva;
+            try
+            {
+                nueva = await AuthAsync("auth/v1/token?grant_type=refresh_token",
+                    new { refresh_token = s.RefreshToken }, ct);
+            }
+            catch (HttpRequestException e)
+            {
+                // No connection, a server error or a rate limit rejects nothing: the stored session
+                // stays for the next try.
+                throw new InvalidOperationException(e.StatusCode is null
+                    ? "Sin conexión con Obmetro. Revisa tu internet." : ConversacionIa.Error(503, ""));
+            }
+            // A rejected refresh token removes the stored session, so the next call asks to connect
+            // again.
             if (nueva is null) { Desconectar(); return null; }   // pedir conexión de nuevo
             await GuardarAsync(nueva with
             {
