@@ -8,7 +8,7 @@ using PelnoFen.Core;
 
 namespace PelnoFen.App;
 
-/// <summary>Vista de escritorio abierta desde la mascota flotante.</summary>
+// Las vistas del escritorio: navegación, repintado, filas, chat, foco, Mi PC y ajustes.
 public partial class DeskWindow
 {
     /// <summary>
