@@ -131,9 +131,9 @@ internal sealed class CuentaObmetro
             Content = JsonContent.Create(new { code = codigo, verifier = verificador }),
         };
         reclamo.Headers.Add("apikey", ClavePublica);
-        using var r1 = await Http.SendAsync(reclamo, ct);
-        if (!r1.IsSuccessStatusCode) return null;
-        string texto = await r1.Content.ReadAsStringAsync(ct);
+        using var respuesta = await Http.SendAsync(reclamo, ct);
+        if (!respuesta.IsSuccessStatusCode) return null;
+        string texto = await respuesta.Content.ReadAsStringAsync(ct);
         using var doc = JsonDocument.Parse(texto);
         // An absent or empty token_hash counts as a failed sign-in.
         string? hash = doc.RootElement.TryGetProperty("token_hash", out var h) ? h.GetString() : null;

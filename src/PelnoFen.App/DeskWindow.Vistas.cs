@@ -67,7 +67,7 @@ public partial class DeskWindow
     public void Refrescar()
     {
         var hoy = DateOnly.FromDateTime(DateTime.Now);
-        var datos = _p.Datos;
+        var datos = _isla.Datos;
         RefrescarVivo();
 
         // Tareas: lo pendiente arriba y, debajo, las últimas hechas.
@@ -81,9 +81,9 @@ public partial class DeskWindow
         if (datos.Tareas.Count == 0) ListaTareas.Children.Add(Vacio("Aún no hay tareas. Escribe una arriba y pulsa Enter."));
 
         foreach (var t in activas)
-            ListaTareas.Children.Add(Fila(t.Texto, false, () => _p.Asistente.CompletarTarea(t.Id), () => _p.Asistente.BorrarTarea(t.Id)));
+            ListaTareas.Children.Add(Fila(t.Texto, false, () => _isla.Asistente.CompletarTarea(t.Id), () => _isla.Asistente.BorrarTarea(t.Id)));
         foreach (var t in hechas)
-            ListaTareas.Children.Add(Fila(t.Texto, true, null, () => _p.Asistente.BorrarTarea(t.Id)));
+            ListaTareas.Children.Add(Fila(t.Texto, true, null, () => _isla.Asistente.BorrarTarea(t.Id)));
 
         // Hábitos.
         var hoyCumplidos = datos.Habitos.Count(h => h.HechoHoy(hoy));
@@ -92,7 +92,7 @@ public partial class DeskWindow
         if (datos.Habitos.Count == 0) ListaHabitos.Children.Add(Vacio("Aún no hay hábitos. Prueba con «beber agua»."));
         foreach (var h in datos.Habitos) ListaHabitos.Children.Add(FilaHabito(h, hoy));
 
-        BotonSiempre.Background = _p.SiempreVisible ? Lima : Brushes.Transparent;
+        BotonSiempre.Background = _isla.SiempreVisible ? Lima : Brushes.Transparent;
         BotonAvisos.Background = datos.Avisos ? Lima : Brushes.Transparent;
         BotonObservar.Background = datos.Observar ? Lima : Brushes.Transparent;
         PintarVida(datos);
@@ -102,12 +102,12 @@ public partial class DeskWindow
         CaraDesk.PonerAccesorio(datos.Accesorio);
         // Mind is only refreshed while Tareas is open, and the 30-second throttle still applies.
         if (VistaTareas.Visibility == Visibility.Visible) _ = PintarTareasDeMindAsync();
-        BotonInicio.Background = _p.AbreConWindows ? Lima : Brushes.Transparent;
+        BotonInicio.Background = _isla.AbreConWindows ? Lima : Brushes.Transparent;
         NombreDesk.Text = datos.NombreMascota;
         CampoChat.Tag = "Escribe a " + datos.NombreMascota + "…";
         // Not overwritten while the user is typing a new name.
         if (!CampoNombreMascota.IsKeyboardFocused) CampoNombreMascota.Text = datos.NombreMascota;
-        RutaDatos.Text = _p.RutaDatos;
+        RutaDatos.Text = _isla.RutaDatos;
         // Memoria del compañero: tu nombre, tus notas y las horas habituales de tus hábitos.
         var habitosUso = datos.Habitos.Count(h => h.HoraHabitual() is not null);
         MemoriaTexto.Text = (datos.Nombre is { Length: > 0 } ? $"Te llamas {datos.Nombre}. " : "Aún no sé tu nombre: dime «me llamo…» en el chat. ")
@@ -116,14 +116,14 @@ public partial class DeskWindow
             + " Todo se queda en este equipo.";
 
         // Charla: solo hasta que se responda algo en Inicio, para no pisar esa respuesta.
-        if (!_respondioInicio) RespuestaInicio.Text = _p.Asistente.Siguiente().Texto;
+        if (!_respondioInicio) RespuestaInicio.Text = _isla.Asistente.Siguiente().Texto;
     }
 
     /// <summary>Fichas, insignia, cara y reloj de foco. Corre cada segundo mientras la ventana está visible.</summary>
     private void RefrescarVivo()
     {
         var hoy = DateOnly.FromDateTime(DateTime.Now);
-        var datos = _p.Datos;
+        var datos = _isla.Datos;
         var pendientes = datos.Tareas.Count(t => !t.Hecha);
         // For example, 2 of 5 habits done today shows "2/5". With no habits it shows a dash.
         FichaHabitos.Text = datos.Habitos.Count == 0 ? "—" : $"{datos.Habitos.Count(h => h.HechoHoy(hoy))}/{datos.Habitos.Count}";
@@ -132,7 +132,7 @@ public partial class DeskWindow
         // The badge is empty when nothing is pending.
         InsigniaTareas.Text = pendientes == 0 ? "" : pendientes.ToString();
 
-        EstadoTexto.Text = _p.Estado;
+        EstadoTexto.Text = _isla.Estado;
         // Roughly one tick in four blinks, about every four seconds on the one-second timer.
         if (_azar.Next(4) == 0) CaraDesk.Parpadear();
         // When the temporary mood expires, the face goes to Concentracion if a focus session
@@ -140,10 +140,10 @@ public partial class DeskWindow
         if (_caraHasta != default && DateTime.Now >= _caraHasta)
         {
             _caraHasta = default;
-            CaraDesk.Poner(_p.Asistente.FinConcentracion is null ? Animo.Reposo : Animo.Concentracion, 220);
+            CaraDesk.Poner(_isla.Asistente.FinConcentracion is null ? Animo.Reposo : Animo.Concentracion, 220);
         }
 
-        if (_p.Asistente.RestanteConcentracion is { } resta)
+        if (_isla.Asistente.RestanteConcentracion is { } resta)
         {
             // Uses total minutes, not the minute component. For example, 1 h 5 min 7 s left shows
             // "65:07".
@@ -202,7 +202,7 @@ public partial class DeskWindow
                 $"¿Eliminar el hábito «{h.Texto}»?\n\nSe pierde su historial ({Entrenador.Plural(h.Dias.Count, "día cumplido", "días cumplidos")}).",
                 "Obmetro · eliminar hábito", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
             return;
-        Aplicar(_p.Asistente.BorrarHabito(h.Id));
+        Aplicar(_isla.Asistente.BorrarHabito(h.Id));
     }
 
     private Grid Fila(string texto, bool hecho, Func<Respuesta>? accion, Func<Respuesta> eliminar)
@@ -242,7 +242,7 @@ public partial class DeskWindow
 
         var circulo = Circulo(hecho);
         // A habit already done today can't be unmarked from here.
-        if (!hecho) circulo.Click += (_, _) => Aplicar(_p.Asistente.MarcarHabito(h.Id));
+        if (!hecho) circulo.Click += (_, _) => Aplicar(_isla.Asistente.MarcarHabito(h.Id));
         fila.Children.Add(circulo);
 
         int racha = h.Racha(hoy);
@@ -272,8 +272,8 @@ public partial class DeskWindow
     private void Aplicar(Respuesta r)
     {
         Reaccionar(r);
-        _p.Decir(r);
-        _p.Guardar();
+        _isla.Decir(r);
+        _isla.Guardar();
         Refrescar();
     }
 
@@ -289,20 +289,20 @@ public partial class DeskWindow
 
         // The field decides the prefix passed to Procesar. CampoInicio falls through to the last
         // branch.
-        if (campo == CampoTarea) Aplicar(await _p.Procesar("tarea " + texto));
-        else if (campo == CampoHabito) Aplicar(await _p.Procesar("hábito " + texto));
+        if (campo == CampoTarea) Aplicar(await _isla.Procesar("tarea " + texto));
+        else if (campo == CampoHabito) Aplicar(await _isla.Procesar("hábito " + texto));
         else if (campo == CampoChat) await Enviar(texto);
         else await ResponderEnInicio(texto);
     }
 
     private async Task ResponderEnInicio(string texto)
     {
-        var r = await _p.Procesar(texto);
+        var r = await _isla.Procesar(texto);
         // Set before Refrescar, so this answer isn't replaced by small talk.
         _respondioInicio = true;
         RespuestaInicio.Text = r.Texto;
         Reaccionar(r);
-        _p.Decir(r);
+        _isla.Decir(r);
         Refrescar();
     }
 
@@ -314,7 +314,7 @@ public partial class DeskWindow
         CaraDesk.Poner(Animo.Escucha, 220);
         // The mood lasts 3 seconds, then RefrescarVivo restores the resting face.
         _caraHasta = DateTime.Now.AddSeconds(3);
-        _p.Atender();
+        _isla.Atender();
     }
 
     public async Task Enviar(string texto)
@@ -332,7 +332,7 @@ public partial class DeskWindow
         IrA("Chat");
         AgregarBurbuja(texto, propia: true);
         ChatSugerencias.Children.Clear();
-        var r = await _p.Procesar(texto);
+        var r = await _isla.Procesar(texto);
         // True means the AI path already wrote the reply, so the local reply is neither shown nor
         // spoken.
         if (await ResponderConIaAsync(texto, r))
@@ -346,7 +346,7 @@ public partial class DeskWindow
         AgregarBurbuja(r.Texto.Length > 0 ? r.Texto : "Hecho", propia: false);
         PonerSugerencias(r.Sugerencias);
         Reaccionar(r);
-        _p.Decir(r);
+        _isla.Decir(r);
         Refrescar();
         CampoChat.Focus();
     }
@@ -435,7 +435,7 @@ public partial class DeskWindow
             case "ordenar":
                 // The same reply is shown in both Mi PC and Inicio before Aplicar saves and
                 // repaints.
-                var r = await _p.Procesar("ordenar");
+                var r = await _isla.Procesar("ordenar");
                 RespuestaPc.Text = r.Texto;
                 RespuestaInicio.Text = r.Texto;
                 Aplicar(r);
@@ -452,7 +452,7 @@ public partial class DeskWindow
 
     /// <summary>«Iniciar» arranca un foco de los minutos elegidos y «Detener» para el que corre, por la mascota.</summary>
     private async void Foco_Click(object sender, RoutedEventArgs e) =>
-        Aplicar(await _p.Procesar(_p.Asistente.FinConcentracion is null ? $"concentración {_minutosFoco}" : "detener"));
+        Aplicar(await _isla.Procesar(_isla.Asistente.FinConcentracion is null ? $"concentración {_minutosFoco}" : "detener"));
 
     private async Task ActualizarPc()
     {
@@ -477,18 +477,18 @@ public partial class DeskWindow
 
     private void Avisos_Click(object sender, RoutedEventArgs e)
     {
-        _p.Datos.Avisos = !_p.Datos.Avisos;
-        BotonAvisos.Background = _p.Datos.Avisos ? Lima : Brushes.Transparent;
-        _p.Guardar();
+        _isla.Datos.Avisos = !_isla.Datos.Avisos;
+        BotonAvisos.Background = _isla.Datos.Avisos ? Lima : Brushes.Transparent;
+        _isla.Guardar();
     }
 
     /// <summary>Al dejar de observar se borra lo que se había anotado del uso.</summary>
     private void Observar_Click(object sender, RoutedEventArgs e)
     {
-        _p.Datos.Observar = !_p.Datos.Observar;
-        if (!_p.Datos.Observar) _p.Datos.Uso.Clear();
-        BotonObservar.Background = _p.Datos.Observar ? Lima : Brushes.Transparent;
-        _p.Guardar();
+        _isla.Datos.Observar = !_isla.Datos.Observar;
+        if (!_isla.Datos.Observar) _isla.Datos.Uso.Clear();
+        BotonObservar.Background = _isla.Datos.Observar ? Lima : Brushes.Transparent;
+        _isla.Guardar();
     }
 
     private void PintarVida(Datos datos)
@@ -502,7 +502,7 @@ public partial class DeskWindow
 
     private void Vida_Click(object sender, RoutedEventArgs e)
     {
-        var d = _p.Datos;
+        var d = _isla.Datos;
         switch ((sender as FrameworkElement)?.Tag as string)
         {
             case "Charla":
@@ -530,15 +530,15 @@ public partial class DeskWindow
                 break;
         }
         PintarVida(d);
-        _p.Guardar();
+        _isla.Guardar();
     }
 
     private void Inicio_Click(object sender, RoutedEventArgs e)
     {
         // Receives the desired new state. The button colour is then read back from AbreConWindows.
-        var r = _p.PonerInicioConWindows(!_p.AbreConWindows);
-        BotonInicio.Background = _p.AbreConWindows ? Lima : Brushes.Transparent;
-        _p.Decir(r);
+        var r = _isla.PonerInicioConWindows(!_isla.AbreConWindows);
+        BotonInicio.Background = _isla.AbreConWindows ? Lima : Brushes.Transparent;
+        _isla.Decir(r);
     }
 
     private void NombreMascota_KeyDown(object sender, KeyEventArgs e)
@@ -559,17 +559,17 @@ public partial class DeskWindow
         var nombre = CampoNombreMascota.Text.Trim();
         // An empty name falls back to "Obmetro".
         if (nombre.Length == 0) nombre = "Obmetro";
-        if (nombre == _p.Datos.NombreMascota) return;
-        _p.Datos.NombreMascota = nombre;
-        _p.Guardar();
+        if (nombre == _isla.Datos.NombreMascota) return;
+        _isla.Datos.NombreMascota = nombre;
+        _isla.Guardar();
         Refrescar();
-        _p.Decir(new Respuesta("¡Ahora soy " + nombre + "!", Animo.Alegria, Accion.Ninguna, 5));
+        _isla.Decir(new Respuesta("¡Ahora soy " + nombre + "!", Animo.Alegria, Accion.Ninguna, 5));
     }
 
     private void Siempre_Click(object sender, RoutedEventArgs e)
     {
         // Kept on the main window rather than in Datos, so nothing is saved here.
-        _p.SiempreVisible = !_p.SiempreVisible;
-        BotonSiempre.Background = _p.SiempreVisible ? Lima : Brushes.Transparent;
+        _isla.SiempreVisible = !_isla.SiempreVisible;
+        BotonSiempre.Background = _isla.SiempreVisible ? Lima : Brushes.Transparent;
     }
 }

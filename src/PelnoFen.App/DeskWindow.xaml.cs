@@ -38,7 +38,7 @@ public partial class DeskWindow
 
     /// <summary>Cuenta de Obmetro: la guarda en la misma carpeta que los datos.</summary>
     private CuentaObmetro Cuenta => _cuentaObmetro ??=
-        new CuentaObmetro(Path.GetDirectoryName(Path.GetFullPath(_p.RutaDatos))!);
+        new CuentaObmetro(Path.GetDirectoryName(Path.GetFullPath(_isla.RutaDatos))!);
 
     // ---------- Armario ----------
 
@@ -46,8 +46,8 @@ public partial class DeskWindow
     {
         var hoy = DateOnly.FromDateTime(DateTime.Now);
         // Owned items over the whole catalogue, for example "3 de 10".
-        var puestosPack = Armario.Todos.Count(a => Armario.Tiene(d, a));
-        ArmarioTexto.Text = $"Tienes {puestosPack} de {Armario.Todos.Count}. Los de constancia se ganan con tus rachas y tus días juntos "
+        var tenidos = Armario.Todos.Count(a => Armario.Tiene(d, a));
+        ArmarioTexto.Text = $"Tienes {tenidos} de {Armario.Todos.Count}. Los de constancia se ganan con tus rachas y tus días juntos "
             + $"(tu mejor racha ahora: {Armario.MejorRacha(d, hoy)}); los de los packs, con un código.";
 
         // The list is rebuilt each time, so the padlocks and the check mark always follow Datos.
@@ -75,13 +75,13 @@ public partial class DeskWindow
         {
             // Armario.Poner decides whether the change is allowed. On false, nothing is saved or
             // repainted.
-            if (!Armario.Poner(_p.Datos, id)) return;
+            if (!Armario.Poner(_isla.Datos, id)) return;
             // Saved first, then the floating pet and this window's face get the same id. A null id
             // is the "Nada" chip.
-            _p.Guardar();
-            _p.PonerAccesorio(id);
+            _isla.Guardar();
+            _isla.PonerAccesorio(id);
             CaraDesk.PonerAccesorio(id);
-            PintarArmario(_p.Datos);
+            PintarArmario(_isla.Datos);
         };
         return b;
     }
@@ -101,16 +101,16 @@ public partial class DeskWindow
         var codigo = CampoCodigo.Text.Trim();
         // Blank input is ignored and the last result message stays.
         if (codigo.Length == 0) return;
-        var pack = Armario.Canjear(_p.Datos, codigo, "MF" + "kwEwY" + "HKoZIzj0CAQYIKoZIzj0DAQc" + "DQgAEu" + "Q+qP2OafKMj" + "oy6/Er6AC0" + "2ajpLHpA+O" + "ZFt9fCKdZ" + "vElsONBHqofn" + "zuf9YdHDB" + "GNc3jTQMi2" + "+LK+CZFTOD" + "UHnA==");
+        var pack = Armario.Canjear(_isla.Datos, codigo, "MF" + "kwEwY" + "HKoZIzj0CAQYIKoZIzj0DAQc" + "DQgAEu" + "Q+qP2OafKMj" + "oy6/Er6AC0" + "2ajpLHpA+O" + "ZFt9fCKdZ" + "vElsONBHqofn" + "zuf9YdHDB" + "GNc3jTQMi2" + "+LK+CZFTOD" + "UHnA==");
         // A non-null pack means the code was accepted, so the data is saved and the pack's items
         // are listed.
         if (pack is not null)
         {
             CampoCodigo.Clear();
-            _p.Guardar();
+            _isla.Guardar();
             var nombres = Armario.Todos.Where(a => a.Pack == pack).Select(a => a.Nombre);
             ResultadoCodigo.Text = $"¡Listo! Pack «{Packs.Nombre(pack)}»: {string.Join(", ", nombres)}.";
-            _p.Decir(new Respuesta("¡Gracias! Ya tengo el pack " + Packs.Nombre(pack) + ". Elige qué me pongo.",
+            _isla.Decir(new Respuesta("¡Gracias! Ya tengo el pack " + Packs.Nombre(pack) + ". Elige qué me pongo.",
                 Animo.Alegria, Accion.Ninguna, 5));
         }
         else
@@ -118,17 +118,17 @@ public partial class DeskWindow
             ResultadoCodigo.Text = "Ese código no es válido. Revisa que esté completo (empieza por PANA-).";
         }
         // Repainted on either outcome so newly unlocked items lose their padlock.
-        PintarArmario(_p.Datos);
+        PintarArmario(_isla.Datos);
     }
 
     /// <summary>Revisa la constancia al abrir y avisa si ganó algo.</summary>
     private void RevisarArmario()
     {
         // Only newly earned items are returned. An empty list means nothing is saved or announced.
-        var nuevos = Armario.Revisar(_p.Datos, DateOnly.FromDateTime(DateTime.Now));
+        var nuevos = Armario.Revisar(_isla.Datos, DateOnly.FromDateTime(DateTime.Now));
         if (nuevos.Count == 0) return;
-        _p.Guardar();
-        _p.Decir(new Respuesta(
+        _isla.Guardar();
+        _isla.Decir(new Respuesta(
             "¡Desbloqueaste " + string.Join(" y ", nuevos.Select(a => a.Nombre.ToLowerInvariant())) + "! Póntelo en Ajustes → Armario.",
             Animo.Alegria, Accion.Ninguna, 8) { Breve = "¡Accesorio nuevo!" });
     }
@@ -153,20 +153,20 @@ public partial class DeskWindow
         if (Cuenta.Conectada)
         {
             Cuenta.Desconectar();
-            PintarCuenta(_p.Datos);
+            PintarCuenta(_isla.Datos);
             return;
         }
         // The flag is set and painted before the await, which keeps the button disabled for the
         // whole sign-in.
         _conectando = true;
-        PintarCuenta(_p.Datos);
+        PintarCuenta(_isla.Datos);
         var error = await Cuenta.ConectarAsync();
         _conectando = false;
-        PintarCuenta(_p.Datos);
+        PintarCuenta(_isla.Datos);
         // Brings this window forward again once sign-in returns.
         Activate();
         // A null error means success. Otherwise the error text itself is spoken with a sad face.
-        _p.Decir(error is null
+        _isla.Decir(error is null
             ? new Respuesta("¡Conectada! Ahora puedo responderte de cualquier tema con Obmetro IA.", Animo.Alegria, Accion.Ninguna, 5)
             : new Respuesta(error, Animo.Tristeza, Accion.Ninguna, 8));
     }
@@ -179,7 +179,7 @@ public partial class DeskWindow
     {
         // False hands control back to Enviar, which shows the local reply. That happens unless the
         // input was unanswered, AI use is on and no question is in flight.
-        if (!r.NoEntendio || !_p.Datos.UsarIa || _pensando) return false;
+        if (!r.NoEntendio || !_isla.Datos.UsarIa || _pensando) return false;
 
         // This returns true even when not connected, so the invitation replaces the local reply.
         // The "Conectar Obmetro IA" suggestion is caught by Enviar.
@@ -198,7 +198,7 @@ public partial class DeskWindow
         CaraDesk.Poner(Animo.Concentracion, 220);
         try
         {
-            var respuesta = await Cuenta.PreguntarAsync(_p.Datos, _historiaIa,
+            var respuesta = await Cuenta.PreguntarAsync(_isla.Datos, _historiaIa,
                 parcial => Dispatcher.Invoke(() => { burbuja.Text = parcial; ChatScroll.ScrollToEnd(); }));
             burbuja.Text = respuesta;
             _historiaIa.Add(new MensajeIa(false, respuesta));
@@ -206,7 +206,7 @@ public partial class DeskWindow
             if (_historiaIa.Count > 40) _historiaIa.RemoveRange(0, _historiaIa.Count - 40);
             Reaccionar(new Respuesta(respuesta, Animo.Alegria, Accion.Ninguna, 5));
             // Lo que se dijo con IA tiene que oírse fuera de la ventana: si no, se perdía.
-            _p.Decir(new Respuesta(respuesta, Animo.Alegria, Accion.Ninguna, 5)
+            _isla.Decir(new Respuesta(respuesta, Animo.Alegria, Accion.Ninguna, 5)
                 { Breve = respuesta.Length > 60 ? "Te respondí en el chat" : null });
         }
         catch (Exception ex) when (ex is InvalidOperationException)
@@ -247,7 +247,7 @@ public partial class DeskWindow
     private async Task PintarTareasDeMindAsync(bool forzar = false)
     {
         // When the option is off, the section is hidden and Mind isn't read at all.
-        if (!_p.Datos.TareasDeMind) { SeccionMind.Visibility = Visibility.Collapsed; return; }
+        if (!_isla.Datos.TareasDeMind) { SeccionMind.Visibility = Visibility.Collapsed; return; }
         // Refrescar casi nunca toca, y leer Mind en cada vuelta pica el disco a lo tonto.
         if (!forzar && DateTime.Now - _tareasMindLeidas < TimeSpan.FromSeconds(30)) return;
         // Stamped before the await, so calls that arrive during the read are throttled too.
@@ -314,12 +314,12 @@ public partial class DeskWindow
     /// </summary>
     private int _minutosFoco = 25;
 
-    private readonly MainWindow _p;
+    private readonly MainWindow _isla;
     private readonly Dictionary<string, FrameworkElement> _vistas;
 
-    public DeskWindow(MainWindow principal)
+    public DeskWindow(MainWindow isla)
     {
-        _p = principal;
+        _isla = isla;
         InitializeComponent();
 
         _vistas = new()
@@ -334,9 +334,9 @@ public partial class DeskWindow
         };
 
         // The first bubble is the assistant's own reply to "hola".
-        var entrada = _p.Asistente.Ejecutar("hola");
-        AgregarBurbuja(entrada.Texto + " Puedes preguntarme sobre hábitos, enfoque o descanso, o pedirme cosas.", propia: false);
-        PonerSugerencias(entrada.Sugerencias);
+        var saludo = _isla.Asistente.Ejecutar("hola");
+        AgregarBurbuja(saludo.Texto + " Puedes preguntarme sobre hábitos, enfoque o descanso, o pedirme cosas.", propia: false);
+        PonerSugerencias(saludo.Sugerencias);
 
         _tecleo.Tick += (_, _) => AvanzarTecleo();
         _reloj.Tick += (_, _) => RefrescarVivo();
@@ -380,7 +380,7 @@ public partial class DeskWindow
         // Centred on the primary screen, 8 px lower than the main window's height. For example,
         // width 760 on a 1920 screen gives Left 580.
         Left = (SystemParameters.PrimaryScreenWidth - Width) / 2;
-        Top = _p.ActualHeight + 8;
+        Top = _isla.ActualHeight + 8;
     }
 
     /// <summary>Esc se escucha antes de que llegue a los campos, que se lo quedarían.</summary>
@@ -390,7 +390,7 @@ public partial class DeskWindow
     }
 
     private void Cerrar_Click(object sender, RoutedEventArgs e) => Hide();
-    private void Salir_Click(object sender, RoutedEventArgs e) => _p.Close();
+    private void Salir_Click(object sender, RoutedEventArgs e) => _isla.Close();
 
     private void Arrastrar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
