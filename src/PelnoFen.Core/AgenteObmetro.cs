@@ -100,10 +100,10 @@ public static class ConversacionIa
             using var doc = JsonDocument.Parse(datos);
             // Only the first choice's delta.content counts. Events that carry reasoning or no text
             // fall through to null.
-            if (doc.RootElement.TryGetProperty("choices", out var elección)
-                && elección.ValueKind == JsonValueKind.Array
-                && elección.GetArrayLength() > 0
-                && elección[0].TryGetProperty("delta", out var delta)
+            if (doc.RootElement.TryGetProperty("choices", out var opciones)
+                && opciones.ValueKind == JsonValueKind.Array
+                && opciones.GetArrayLength() > 0
+                && opciones[0].TryGetProperty("delta", out var delta)
                 && delta.TryGetProperty("content", out var contenido)
                 && contenido.ValueKind == JsonValueKind.String)
             {

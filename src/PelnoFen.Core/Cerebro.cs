@@ -509,10 +509,10 @@ public sealed partial class Cerebro
             var hoy = DateOnly.FromDateTime(_a.Ahora);
             // The first habit in list order that is not yet done today is named.
             var pendiente = D.Habitos.FirstOrDefault(x => !x.HechoHoy(hoy));
-            var r1 = "Pasa, y no hay que esperar a tener ganas: suelen llegar después de empezar. Haz solo dos minutos de lo más pequeño y luego decides si sigues.";
+            var texto = "Pasa, y no hay que esperar a tener ganas: suelen llegar después de empezar. Haz solo dos minutos de lo más pequeño y luego decides si sigues.";
             return pendiente is null
-                ? new Respuesta(r1, Animo.Escucha, Accion.Ninguna, 8) { Breve = "Solo dos minutos", Sugerencias = ["concentración 10", "¿Qué hago ahora?"] }
-                : new Respuesta($"{r1} ¿Dos minutos de «{pendiente.Texto}»?", Animo.Escucha, Accion.Ninguna, 8) { Breve = $"¿Dos minutos de «{pendiente.Texto}»?", Sugerencias = ["hecho " + pendiente.Texto, "concentración 10"] };
+                ? new Respuesta(texto, Animo.Escucha, Accion.Ninguna, 8) { Breve = "Solo dos minutos", Sugerencias = ["concentración 10", "¿Qué hago ahora?"] }
+                : new Respuesta($"{texto} ¿Dos minutos de «{pendiente.Texto}»?", Animo.Escucha, Accion.Ninguna, 8) { Breve = $"¿Dos minutos de «{pendiente.Texto}»?", Sugerencias = ["hecho " + pendiente.Texto, "concentración 10"] };
         }
         if (e.Con("estresado", "estresada", "ansioso", "ansiosa", "agobiado", "agobiada", "abrumado", "abrumada", "nervioso", "nerviosa", "preocupado", "preocupada", "saturado"))
             return new Respuesta("Vamos a bajar revoluciones primero. Un minuto de respiración lenta y después elegimos una sola cosa; lo demás puede esperar.", Animo.Escucha, Accion.Ninguna, 8) { Breve = "Primero respiramos", Sugerencias = ["Respira conmigo", "¿Qué hago ahora?"] };
@@ -640,12 +640,12 @@ public sealed partial class Cerebro
         var hoy = DateOnly.FromDateTime(ahora);
         var pendientes = D.Habitos.Count(h => !h.HechoHoy(hoy));
         var nom = D.Nombre;
-        var cara = nom is { Length: > 0 } ? $", {nom}" : "";
+        var coma = nom is { Length: > 0 } ? $", {nom}" : "";
         var estado = D.Habitos.Count == 0 ? "Todavía no llevamos ningún hábito juntos."
                    : pendientes == 0 ? "Hoy ya cumpliste todos tus hábitos."
                    : $"Hoy te {(pendientes == 1 ? "falta 1 hábito" : $"faltan {pendientes} hábitos")}.";
-        return new Respuesta($"¡Hola{cara}! {estado} ¿En qué te ayudo?", Animo.Alegria, Accion.Ninguna, 6)
-        { Breve = $"¡Hola{cara}!", Sugerencias = Inicio };
+        return new Respuesta($"¡Hola{coma}! {estado} ¿En qué te ayudo?", Animo.Alegria, Accion.Ninguna, 6)
+        { Breve = $"¡Hola{coma}!", Sugerencias = Inicio };
     }
 
     /// <summary>Lo que sabe hacer, y las ideas para empezar.</summary>

@@ -100,13 +100,13 @@ public static class Escritorio
     {
         if (!File.Exists(ruta)) return ruta;
         string dir = Path.GetDirectoryName(ruta)!;
-        string baseN = Path.GetFileNameWithoutExtension(ruta);
+        string nombreBase = Path.GetFileNameWithoutExtension(ruta);
         string ext = Path.GetExtension(ruta);
         // Counting starts at 2, so "informe.pdf" becomes "informe (2).pdf", then "(3)", with no
         // upper limit.
         for (int i = 2; ; i++)
         {
-            string candidato = Path.Combine(dir, $"{baseN} ({i}){ext}");
+            string candidato = Path.Combine(dir, $"{nombreBase} ({i}){ext}");
             if (!File.Exists(candidato)) return candidato;
         }
     }

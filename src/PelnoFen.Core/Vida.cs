@@ -232,17 +232,17 @@ public static partial class Vida
 
         // && binds tighter than ||, so today's diary entry only clears an ignored key of "diario".
         // Any other key is cleared only once its answer is in Gustos.
-        if (d.Preguntas && pendiente is null && d.IgnoradaClave is { } ignorada && d.IgnoradaDesde is { } t0
+        if (d.Preguntas && pendiente is null && d.IgnoradaClave is { } ignorada && d.IgnoradaDesde is not null
             && (d.Gustos.ContainsKey(ignorada) || d.Diario.ContainsKey(hoy.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)) && ignorada == "diario"))
             d.IgnoradaClave = null; // ya contestó de otra forma
-        else if (d.Preguntas && pendiente is null && d.IgnoradaClave is { } ignorada2 && d.IgnoradaDesde is { } t02
-                 && ahora - t02 >= TimeSpan.FromMinutes(30) && azar.Next(3) == 0 && TextoDe(ignorada2) is { } insistencia)
+        else if (d.Preguntas && pendiente is null && d.IgnoradaClave is { } aRepetir && d.IgnoradaDesde is { } desde
+                 && ahora - desde >= TimeSpan.FromMinutes(30) && azar.Next(3) == 0 && TextoDe(aRepetir) is { } insistencia)
         {
             // An ignored question is repeated after 30 minutes, with a 1-in-3 chance per call. If
             // it is ignored again it is stored as ignored again, so it can come back once more.
             d.IgnoradaClave = null;
             d.IgnoradaDesde = null;
-            return Preguntar(d, ignorada2, Uno(azar, $"¿Me respondes lo de antes? {insistencia}",
+            return Preguntar(d, aRepetir, Uno(azar, $"¿Me respondes lo de antes? {insistencia}",
                 $"Se me quedó pendiente: {insistencia}", $"Oye, ¿y esto? {insistencia}"), ahora);
         }
 
