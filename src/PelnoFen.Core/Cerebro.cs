@@ -467,10 +467,9 @@ public sealed partial class Cerebro
             // If all eight suggestions are already habits, the method returns null so that later
             // handlers can answer.
             if (sugeridos.Count == 0) return null;
-            var r2 = new Respuesta($"Tres pequeños que cambian mucho: {string.Join(", ", sugeridos)}. Elige solo uno y hazlo diminuto. ¿Cuál te creo?", Animo.Alegria, Accion.Ninguna, 9)
-            { Breve = "Elige un hábito pequeño" };
             // Each suggestion is phrased as "hábito X", so tapping it creates the habit directly.
-            return r2 with { Sugerencias = [.. sugeridos.Select(l => $"hábito {l}")] };
+            return new Respuesta($"Tres pequeños que cambian mucho: {string.Join(", ", sugeridos)}. Elige solo uno y hazlo diminuto. ¿Cuál te creo?", Animo.Alegria, Accion.Ninguna, 9)
+            { Breve = "Elige un hábito pequeño", Sugerencias = [.. sugeridos.Select(l => $"hábito {l}")] };
         }
         return null;
     }
@@ -705,10 +704,9 @@ public sealed partial class Cerebro
     {
         // Rotan: si ya la has oído, toca otra del mismo tema; y sabe en cuál vas (TemaActual),
         // para responder a «otro» como te toca.
-        int i;
         // A topic's first answer is picked at random, and after that answers advance and wrap
         // around. With 3 answers, index 2 is followed by 0.
-        i = _turno.TryGetValue(tema.Id, out var ultima) ? (ultima + 1) % tema.Respuestas.Length : _azar.Next(tema.Respuestas.Length);
+        var i = _turno.TryGetValue(tema.Id, out var ultima) ? (ultima + 1) % tema.Respuestas.Length : _azar.Next(tema.Respuestas.Length);
         _turno[tema.Id] = i;
 
         TemaActual = tema.Id;

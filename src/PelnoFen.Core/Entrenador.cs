@@ -207,12 +207,10 @@ public static class Entrenador
         foreach (var h in d.Habitos)
         {
             if (h.HechoHoy(hoy) || h.UltimoAviso == hoy) continue;
-            int? habitual = h.HoraHabitual();
-            if (habitual is not int hora) continue;
+            if (h.HoraHabitual() is not int hora) continue;
             // Inclusive window that doesn't wrap past midnight. For example, a usual time of 8:00
             // (480) covers 480–570.
-            bool toca = minuto >= hora && minuto <= hora + 90;
-            if (!toca) continue;
+            if (minuto < hora || minuto > hora + 90) continue;
             // Marked before returning, so each habit is reminded at most once a day and only one
             // reminder goes out per call.
             h.UltimoAviso = hoy;
