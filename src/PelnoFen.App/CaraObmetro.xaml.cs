@@ -68,10 +68,10 @@ public partial class CaraObmetro : UserControl
             Animar(ojo.AnguloTapa, RotateTransform.AngleProperty, ang, ms);
             // In WPF, Y grows downward, so a larger Tapa lowers the lid. For example, Reposo's -20
             // gives -100, and Enojo's 28 gives -52.
-            Animar(ojo.PosTapa, TranslateTransform.YProperty, p.Tapa - 80, ms);
+            Animar(ojo.PosTapa, TranslateTransform.YProperty, p.Tapa - Ojo.LargoTapa, ms);
             // A larger Base raises the lower edge. For example, Reposo's -10 gives 90, and
             // Alegria's 36 gives 44.
-            Animar(ojo.PosBase, TranslateTransform.YProperty, 80 - p.Base, ms);
+            Animar(ojo.PosBase, TranslateTransform.YProperty, Ojo.LargoTapa - p.Base, ms);
         }
         // This fires at once, not when the animation ends. The constructor's call reaches no
         // subscriber.
@@ -84,9 +84,7 @@ public partial class CaraObmetro : UserControl
     {
         foreach (var ojo in new[] { _izq, _der })
         {
-            var a = new System.Windows.Media.Animation.DoubleAnimation(1, 0.08,
-                new System.Windows.Duration(System.TimeSpan.FromMilliseconds(70)))
-            { AutoReverse = true, FillBehavior = System.Windows.Media.Animation.FillBehavior.Stop };
+            var a = new DoubleAnimation(1, 0.08, Ms(70)) { AutoReverse = true, FillBehavior = FillBehavior.Stop };
             // One blink closes to 0.08 in 70 ms and reopens in 70 ms. FillBehavior.Stop then drops
             // the animation, so ScaleY returns to its base value.
             ojo.Parpadeo.BeginAnimation(ScaleTransform.ScaleYProperty, a);

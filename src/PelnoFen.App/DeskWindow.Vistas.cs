@@ -178,12 +178,8 @@ public partial class DeskWindow
         Margin = new Thickness(2, 0, 0, 6),
     };
 
-    private Button Circulo(bool hecho)
-    {
-        var b = new Button { Style = (Style)FindResource("Check"), Background = hecho ? Lima : Brushes.Transparent };
-        b.VerticalAlignment = VerticalAlignment.Center;
-        return b;
-    }
+    private Button Circulo(bool hecho) =>
+        new() { Style = (Style)FindResource("Check"), Background = hecho ? Lima : Brushes.Transparent, VerticalAlignment = VerticalAlignment.Center };
 
     /// <summary>Menú contextual con una sola opción: «Eliminar».</summary>
     private static ContextMenu MenuEliminar(Action eliminar)

@@ -209,7 +209,7 @@ public partial class DeskWindow
             _isla.Decir(new Respuesta(respuesta, Animo.Alegria, Accion.Ninguna, 5)
                 { Breve = respuesta.Length > 60 ? "Te respondí en el chat" : null });
         }
-        catch (Exception ex) when (ex is InvalidOperationException)
+        catch (InvalidOperationException ex)
         {
             // Only InvalidOperationException is handled here. The answer was never added, so the
             // last entry is the question.
