@@ -122,7 +122,7 @@ public static class ConversacionIa
     /// Si ya viene un mensaje del agente, se muestra tal cual: él sabe
     /// mejor por qué exige volver a entrar o que ya se ha gastado lo de hoy.
     /// </summary>
-    public static string Error(int estado, string cuerpo)
+    public static string Error(int estado, string? cuerpo)
     {
         try
         {

@@ -16,7 +16,7 @@ public sealed partial class Cerebro
 {
     private readonly Asistente _a;
     private readonly Random _azar;
-    private Func<Respuesta?>? _siAcepta;       // la acción que ofreció el asistente (un «sí» la dispara)
+    private Func<Respuesta>? _siAcepta;        // la acción que ofreció el asistente (un «sí» la dispara)
     private int _noSe;
     private readonly Dictionary<string, int> _turno = [];   // siguiente respuesta de cada tema, para rotar
     private int _chiste = -1;                  // chiste actual; «otro» pasa al siguiente en orden
