@@ -14,7 +14,7 @@ namespace PelnoFen.Core;
 /// </summary>
 public sealed partial class Cerebro
 {
-    private readonly Asistente _a;
+    private readonly Asistente _asistente;
     private readonly Random _azar;
     private Func<Respuesta>? _siAcepta;        // la acción que ofreció el asistente (un «sí» la dispara)
     private int _noSe;
@@ -23,14 +23,14 @@ public sealed partial class Cerebro
 
     public Cerebro(Asistente asistente, Random? azar = null)
     {
-        _a = asistente;
+        _asistente = asistente;
         _azar = azar ?? new Random();
     }
 
     /// <summary>Tema del que seguimos hablando: si la próxima respuesta es suelta, se da por ahí.</summary>
     public string? TemaActual { get; private set; }
 
-    private Datos D => _a.Datos;
+    private Datos D => _asistente.Datos;
 
     // ===================================================== Entrada
 
@@ -65,11 +65,11 @@ public sealed partial class Cerebro
 
         // Lo de «ordenar», «cerrar», «apaga el sonido»… es una orden, y manda aunque suenen palabras
         // de otro tema.
-        if (EsOrden(c, e)) return _a.Ejecutar(c);
+        if (EsOrden(c, e)) return _asistente.Ejecutar(c);
 
         // Lo demás son temas de siempre.
         return Conversar(e) ?? SiONoSuelto(e) ??
-               (c.Tipo is Tipo.Saludo or Tipo.Desconocido ? NoSe() : _a.Ejecutar(c));
+               (c.Tipo is Tipo.Saludo or Tipo.Desconocido ? NoSe() : _asistente.Ejecutar(c));
     }
 
     /// <summary>
@@ -300,9 +300,9 @@ public sealed partial class Cerebro
             if (Comandos.Normalizar(resto).StartsWith("no ")) return null;
 
             // Matching here uses incluirHechas false, whereas Borrar passes true.
-            var (tarea, habito) = _a.Encontrar(resto, incluirHechas: false);
-            if (tarea is not null) return _a.CompletarTarea(tarea.Id);
-            if (habito is not null) return _a.MarcarHabito(habito.Id);
+            var (tarea, habito) = _asistente.Encontrar(resto, incluirHechas: false);
+            if (tarea is not null) return _asistente.CompletarTarea(tarea.Id);
+            if (habito is not null) return _asistente.MarcarHabito(habito.Id);
             // If nothing matches, the method returns immediately instead of trying shorter
             // prefixes on the same text.
             return null;   // ahí sí: que la respuesta suave del cerebro le pregunte qué quiso decir
@@ -330,7 +330,7 @@ public sealed partial class Cerebro
             if (aviso == "necesito comprar") resto = "comprar " + resto;
 
             return Proponer(new Respuesta($"¿Lo anoto como tarea: «{resto}»?", Animo.Escucha, Accion.Ninguna, 8), () =>
-                _a.Ejecutar(new Comando(Tipo.Tarea, resto)));
+                _asistente.Ejecutar(new Comando(Tipo.Tarea, resto)));
         }
         return null;
     }
@@ -372,7 +372,7 @@ public sealed partial class Cerebro
 
         return Proponer(new Respuesta($"Buen plan. ¿Creo el hábito «{texto}»?", Animo.Alegria, Accion.Ninguna, 8), () =>
         {
-            var ok = _a.Ejecutar(new Comando(Tipo.Habito, texto));
+            var ok = _asistente.Ejecutar(new Comando(Tipo.Habito, texto));
             // The confirmation keeps the executed reply's mood and action. Its original text moves
             // to Breve and the tip is appended to the full text.
             return ok with
@@ -397,11 +397,11 @@ public sealed partial class Cerebro
         if (buscado.Length == 0)
             return new Respuesta("¿Qué borro? Ej: borrar leer", Animo.Escucha, Accion.Ninguna, 6);
 
-        var (tarea, habito) = _a.Encontrar(buscado, incluirHechas: true);
+        var (tarea, habito) = _asistente.Encontrar(buscado, incluirHechas: true);
         if (tarea is not null)
         {
             return Proponer(new Respuesta($"¿Borro la tarea «{tarea.Texto}»?", Animo.Escucha, Accion.Ninguna, 8), () =>
-                _a.BorrarTarea(tarea.Id));
+                _asistente.BorrarTarea(tarea.Id));
         }
         if (habito is not null)
         {
@@ -410,7 +410,7 @@ public sealed partial class Cerebro
             var dias = habito.Dias.Count;
             return Proponer(new Respuesta($"¿Borro el hábito «{habito.Texto}»?" +
                                           (dias > 0 ? $" Se pierde su historial ({Entrenador.Plural(dias, "día", "días")})." : ""), Animo.Escucha, Accion.Ninguna, 8), () =>
-                _a.BorrarHabito(habito.Id));
+                _asistente.BorrarHabito(habito.Id));
         }
         // No offer is set here, so a following "sí" falls through to SiONoSuelto.
         return new Respuesta($"No encuentro «{buscado}»", Animo.Tristeza);
@@ -441,7 +441,7 @@ public sealed partial class Cerebro
         if (e.Frase("en que se me fue", "en que se me va", "tiempo de pantalla", "que estoy haciendo", "que ando haciendo",
                     "que he hecho hoy", "en que gaste", "en que he gastado", "que ves", "me estas viendo", "me estas mirando",
                     "que programas", "uso del pc", "cuanto llevo en", "cuanto tiempo llevo"))
-            return _a.Observador.Resumen(_a.Ahora);
+            return _asistente.Observador.Resumen(_asistente.Ahora);
 
         return null;
     }
@@ -452,11 +452,11 @@ public sealed partial class Cerebro
         if (e.Frase("como voy", "como vamos", "como me va", "mi progreso", "mis rachas", "mi racha",
                     "como me fue", "mi avance", "resumen semanal", "resumen de la semana", "mis estadisticas",
                     "como estoy yendo") || e.Solo("progreso", "rachas", "estadisticas"))
-            return Entrenador.Progreso(D, _a.Ahora);
+            return Entrenador.Progreso(D, _asistente.Ahora);
 
         if (e.Frase("que hago", "por donde empiezo", "que sigue", "que me toca", "que deberia hacer", "que tengo que hacer",
                     "que tengo pendiente", "que tengo hoy", "que toca", "plan de hoy", "que me falta", "que hago ahora"))
-            return Entrenador.Siguiente(D, _a.Ahora);
+            return Entrenador.Siguiente(D, _asistente.Ahora);
 
         if ((e.Con("recomendar", "recomienda", "sugerir", "sugiere", "sugerencia", "ideas", "propon", "ejemplos") && e.Con("habito"))
             || e.Frase("que habito", "que habitos", "cuales habitos", "buenos habitos", "habitos buenos", "habitos saludables"))
@@ -505,7 +505,7 @@ public sealed partial class Cerebro
 
         if (e.Frase("no tengo ganas", "sin ganas", "no quiero hacer nada", "me da flojera", "que flojera", "me da pereza", "que pereza", "tengo flojera", "tengo pereza") || e.Con("desmotivado", "desmotivada"))
         {
-            var hoy = DateOnly.FromDateTime(_a.Ahora);
+            var hoy = DateOnly.FromDateTime(_asistente.Ahora);
             // The first habit in list order that is not yet done today is named.
             var pendiente = D.Habitos.FirstOrDefault(x => !x.HechoHoy(hoy));
             var texto = "Pasa, y no hay que esperar a tener ganas: suelen llegar después de empezar. Haz solo dos minutos de lo más pequeño y luego decides si sigues.";
@@ -523,7 +523,7 @@ public sealed partial class Cerebro
             return new Respuesta("La frustración suele avisar de que algo te importa. Suelta el aire despacio y dime: ¿qué paso pequeño depende de ti ahora mismo?", Animo.Escucha, Accion.Ninguna, 8) { Breve = "Suelta el aire…", Sugerencias = ["Respira conmigo", "¿Qué hago ahora?"] };
         if (e.Con("aburrido", "aburrida"))
         {
-            var siguiente = Entrenador.Siguiente(D, _a.Ahora);
+            var siguiente = Entrenador.Siguiente(D, _asistente.Ahora);
             return siguiente with { Texto = "¿Aburrido? Aprovechemos. " + siguiente.Texto };
         }
         if (e.Con("feliz", "contento", "contenta", "emocionado", "emocionada") || e.Frase("me siento bien", "estoy bien", "estoy muy bien", "buen dia", "me siento genial", "estoy genial"))
@@ -535,7 +535,7 @@ public sealed partial class Cerebro
 
     private Respuesta? Charla(Entrada e)
     {
-        var ahora = _a.Ahora;
+        var ahora = _asistente.Ahora;
 
         // ¿Cómo estás? La mascota también está de ánimo — y su ánimo sigue tus hábitos.
         if (e.Frase("como estas", "como andas", "que tal estas", "como te sientes", "como te va", "que tal", "como amaneciste"))
@@ -635,7 +635,7 @@ public sealed partial class Cerebro
     {
         // A bare "obmetro" also counts as a greeting.
         if (!e.Frase("hola", "buenas", "buenos dias", "buen dia", "hey", "holi", "saludos", "que hubo", "epa") && !e.Solo("obmetro")) return null;
-        var ahora = _a.Ahora;
+        var ahora = _asistente.Ahora;
         var hoy = DateOnly.FromDateTime(ahora);
         var pendientes = D.Habitos.Count(h => !h.HechoHoy(hoy));
         var nom = D.Nombre;
@@ -715,7 +715,7 @@ public sealed partial class Cerebro
         // The action is offered only when the topic has both an order and a proposal text, and
         // YaTiene is false for that order.
         if (conPropuesta && tema.Orden is { } orden && tema.Propuesta is { } prop && !YaTiene(orden))
-            return Proponer(r with { Texto = r.Texto + "\n\n" + prop }, () => _a.Ejecutar(Comandos.Interpretar(orden)), sug);
+            return Proponer(r with { Texto = r.Texto + "\n\n" + prop }, () => _asistente.Ejecutar(Comandos.Interpretar(orden)), sug);
 
         return r with { Sugerencias = [.. sug, "¿Cómo voy?"] };
     }
@@ -730,7 +730,7 @@ public sealed partial class Cerebro
         {
             Tipo.Habito => D.Habitos.Any(h => Comandos.Normalizar(h.Texto) == Comandos.Normalizar(c.Texto)),
             Tipo.Recordar => D.Recordatorios.Any(r => Comandos.Normalizar(r.Texto) == Comandos.Normalizar(c.Texto)),
-            Tipo.Concentracion => _a.FinConcentracion is not null,
+            Tipo.Concentracion => _asistente.FinConcentracion is not null,
             _ => false,
         };
     }
@@ -753,7 +753,7 @@ public sealed partial class Cerebro
     /// </summary>
     private Respuesta Consejo()
     {
-        var hoy = DateOnly.FromDateTime(_a.Ahora);
+        var hoy = DateOnly.FromDateTime(_asistente.Ahora);
         // The bag depends on state. A habit with history but a streak of 0 takes priority, then
         // having no habits at all, then the general list.
         string[] bolsa = D.Habitos.Any(h => h.Dias.Count > 0 && h.Racha(hoy) == 0) ? ["recaida", "dos-minutos", "motivacion"]
