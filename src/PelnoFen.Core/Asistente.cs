@@ -2,7 +2,7 @@ namespace PelnoFen.Core;
 
 /// <summary>
 /// El cerebro de Obmetro. Recibe texto y devuelve lo que tiene que decir,
-/// qué expresar y si hay que estirar a Obmetro.
+/// qué expresar y qué acción le toca hacer a la app.
 ///
 /// No sabe nada de clicks, transparencias ni sonidos: funciona sin
 /// pantalla y por eso se puede comprobar entero.
@@ -52,7 +52,7 @@ public sealed class Asistente
 
     /// <summary>
     /// Los ojos de Obmetro: mira a qué se le dice que mire y lo convierte en
-    /// ánimo con resumen (decide la ventana activa la Mascota). Cerebro sin
+    /// ánimo con resumen (la ventana activa la lee la app). Cerebro sin
     /// pantalla.
     /// </summary>
     public Respuesta? Mirar(string proceso, string titulo, int segundosInactivo)
@@ -198,11 +198,11 @@ public sealed class Asistente
                         "Ahora mismo no hay nada que parar"), Animo.Reposo);
 
             case Tipo.Estado:
-                // Quién eres y tus números: la app los lee del repertorio.
+                // El estado de la PC: lo lee la app.
                 return new Respuesta("", Animo.Escucha) { Accion = Accion.Estado };
 
             case Tipo.Ordenar:
-                // La ventana la pone Obmetro en su sitio: con su mimo, con saltos.
+                // El escritorio lo ordena la app, después de enseñar el plan.
                 return new Respuesta("", Animo.Escucha) { Accion = Accion.Ordenar };
 
             case Tipo.Ayuda:
